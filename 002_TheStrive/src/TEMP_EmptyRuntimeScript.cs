@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace TheStrive {
+	/// <summary>
+	/// Has no behaviour; both methods are empty.
+	/// </summary>
+	public class TEMP_EmptyRuntimeScript : MonoBehaviour {
+		// Start is called before the first frame update
+		void Start() {
+
+		}
+
+		// Update is called once per frame
+		void Update() {
+
+		}
+	}
+}
