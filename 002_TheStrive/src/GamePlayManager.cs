@@ -3,7 +3,6 @@ using System.Collections;
 using JetBrains.Annotations;
 using PC2D;
 using PlayerController.Input;
-using PlayerController.Manager;
 using TheStrive.Camera;
 using TheStrive.Character;
 using TheStrive.DataClasses;

@@ -104,7 +104,7 @@ namespace TheStrive.Environment.Deco
         {
             if (grabMainCamTransformAtRuntime)
             {
-                Camera mainCamera = Camera.main;
+                UnityEngine.Camera mainCamera = UnityEngine.Camera.main;
                 // ReferenceEquals checks for a real null only, not Unity's destroyed-object null.
                 if (!ReferenceEquals(mainCamera, null))
                 {
