@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -38,32 +37,9 @@ namespace Tests
             return go;
         }
 
-        /// <summary>The inspector's part: sets a serialized field; "a.b" reaches into a serialized struct or class.</summary>
-        protected static void Set(object target, string path, object value)
-        {
-            var names = path.Split('.');
-            var field = FieldOf(target.GetType(), names[0]);
-            if (names.Length == 1)
-            {
-                field.SetValue(target, value);
-                return;
-            }
-            var inner = field.GetValue(target);
-            Set(inner, string.Join(".", names.Skip(1)), value);
-            field.SetValue(target, inner);
-        }
+        protected static void Set(object target, string path, object value) => Host.SetField(target, path, value);
 
-        protected static T Get<T>(object target, string name) => (T)FieldOf(target.GetType(), name).GetValue(target);
-
-        private static FieldInfo FieldOf(Type type, string name)
-        {
-            for (var t = type; t != null; t = t.BaseType)
-            {
-                var field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (field != null) return field;
-            }
-            throw new ArgumentException($"{type.Name} has no field {name}");
-        }
+        protected static T Get<T>(object target, string name) => Host.GetField<T>(target, name);
 
         protected static bool Logged(string text) => Host.Logs.Any(l => l.Contains(text));
     }

@@ -75,8 +75,8 @@ namespace TheStrive.UI.MessageDisplay
         [ContextMenu("Show")]
         public void ShowMessage()
         {
-            gameObject.SetActive(true);
             _isDisplaying = true;
+            gameObject.SetActive(true);
             
             // Each branch must lead to AnimationCompleteCallback; for UnityAnimation that call has
             // to come from outside, for example an animation event.
