@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using TheStrive.UI.MessageDisplay;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>J18: messages and the text printer.</summary>
+    public class MessageTests : SceneTest
+    {
+        [Fact]
+        public void ThePrinterWaitsEachLinesDelayThenTypesLetterByLetter()
+        {
+            var box = Inactive("box").AddComponent<TextMeshProUGUI>();
+            var printer = box.gameObject.AddComponent<TextPrinter>();
+            Set(printer, "lines", Scenes.Lines(("Hi", 0.1f), ("Yo", 0)));
+            Set(printer, "timePerLetter", 0.05f);
+            Set(printer, "textBox", box);
+            box.gameObject.SetActive(true);
+            var seen = new List<string>();
+            int completed = 0;
+            printer.complete.AddListener(() => completed++);
+
+            printer.StartPrinting();
+            for (int frame = 0; frame < 30; frame++)
+            {
+                Scenes.Run(1);
+                if (seen.Count == 0 || seen[^1] != box.text) seen.Add(box.text);
+                if (frame == 4) Assert.Equal("", box.text);
+            }
+
+            Assert.Equal(new[] { "", "H", "Hi", "", "Y", "Yo" }, seen);
+            Assert.Equal(1, completed);
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void AMessageEndsByItsButtonAnyKeyOrAtOnceAndCompletesOnce(int end)
+        {
+            var message = Scenes.Message("message", "Hi", end, false);
+            int completed = 0;
+            message.completed.AddListener(() => completed++);
+
+            message.ShowMessage();
+            Scenes.Run(10);
+            if (end != 2)
+            {
+                Assert.Equal(0, completed);
+                Assert.True(message.IsDisplaying);
+                if (end == 0) Host.Click(Scenes.LoseButton.GetComponent<Button>());
+                else Host.PressKey(KeyCode.Space);
+                Scenes.Run(3);
+            }
+
+            Assert.Equal(1, completed);
+            Assert.Equal(end != 2, !message.gameObject.activeSelf);
+            if (end == 1) Scenes.Until("the prompt to hide", () => !Scenes.WinPrompt.activeSelf, 1);
+        }
+    }
+}
