@@ -151,7 +151,10 @@ public static class Scenes
         Host.SetField(switcher, "labels", Enumerable.Range(0, 16).Select(i => $"look{i:00}").ToArray());
         if (!playable) return root;
 
+        // Input reaches the motor through PlayerController2D; InputManager stays on its own object, since
+        // GamePlayManager deactivates the player during the pre-game pause and still reads InputManager.Instance.
         root.AddComponent<Collider2D>();
+        root.AddComponent<PlayerController2D>();
         var manager = root.AddComponent<PlayerControllerManager>();
         Host.SetField(manager, "windSettings.groundMovementSpeedAgainstWind", 6f);
         Host.SetField(manager, "windSettings.groundMovementSpeedWithWind", 10f);

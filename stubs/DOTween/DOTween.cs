@@ -44,7 +44,7 @@ namespace DG.Tweening
                 _start = _getter();
             }
             elapsed += deltaTime;
-            float progress = _duration > 0 ? Mathf.Clamp01(elapsed / _duration) : 1;
+            float progress = elapsed < _duration - 1e-4f ? elapsed / _duration : 1;
             float eased = ease != null ? ease.Evaluate(progress) : progress;
             _setter(_start + (_end - _start) * eased);
             if (progress < 1) return;
