@@ -35,17 +35,23 @@ internal static class Program
         UnityScenes.LoadScene(0);
         Run(2);
 
-        Say("main menu: Play");
+        Say($"main menu: music {Scenes.Playing()}; Play");
         Host.Click(Scenes.Play);
         Until("the customization scene", () => Loaded(1));
+        Run(60);
+        Say($"customization: music {Scenes.Playing()}");
         Scenes.Customize(words[0], traits);
         Until("the pre-game scene", () => Loaded(2));
         Run(1);
+        Run(150);
+        Say($"pre-game: music {Scenes.Playing()}");
         Say($"pre-game: preview shows {Scenes.PreviewLook.GetLabel()}; Proceed");
         Host.Click(Scenes.Proceed);
         Until("the game scene", () => Loaded(3) && Loaded(5));
 
         Until("the pre-game timer to run out", () => Scenes.Started);
+        Run(100);
+        Say($"game: music {Scenes.Playing()}");
         Say($"game: started on screen {Scenes.GamePlay.CurrentScreenIndex}, timer {Scenes.TimerText.text}");
         if (lose)
         {
@@ -71,8 +77,10 @@ internal static class Program
             Host.ReleaseKey(KeyCode.Space);
         }
 
+        Say($"game: music {Scenes.Playing()}");
         Until("the ranking", () => Loaded(4));
-        Run(1);
+        Run(60);
+        Say($"ranking: music {Scenes.Playing()}");
         foreach (Transform row in Scenes.Rows)
         {
             var name = row.GetChild(4).GetComponent<TextMeshProUGUI>().text;

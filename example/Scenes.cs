@@ -7,6 +7,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Cinemachine;
+using FMODUnity;
+using TheStrive.DataClasses.Soundtrack;
+using TheStrive.Sound;
+using TheStrive.Soundtrack;
 using PC2D;
 using PlayerController.Input;
 using TheStrive;
@@ -58,6 +62,10 @@ public static class Scenes
         Started = Scrolled = Respawned = false;
         Clips.Clear();
         Physics.Clear();
+        foreach (var path in Music.Where(p => !p.EndsWith("ing")))
+            Bank.AddEvent(path, 60000, false, path.EndsWith("AreaLoop") ? new[] { "CurrentAreaLoop" } : new string[0]);
+        Bank.AddEvent(Music[^2], 4000, true);
+        Bank.AddEvent(Music[^1], 4000, true);
         Host.AddScene(0, "MainMenu", MainMenu);
         Host.AddScene(1, "Customization", Customization);
         Host.AddScene(2, "PreGame", PreGame);
@@ -129,9 +137,44 @@ public static class Scenes
         return button;
     }
 
+    /// <summary>The soundtrack's events, as the bank holds them: all loops but the winning and losing oneshots.</summary>
+    public static readonly string[] Music =
+    {
+        "event:/Music/MainMenu", "event:/Music/Customization/Base", "event:/Music/Customization/Top",
+        "event:/Music/Character/Base", "event:/Music/Character/Sex", "event:/Music/Character/SkinColor",
+        "event:/Music/Character/Sexuality", "event:/Music/Character/ImmigrationBackground",
+        "event:/Music/InGame/Clocks", "event:/Music/InGame/AreaLoop", "event:/Music/InGame/Winning", "event:/Music/InGame/Losing",
+    };
+
+    /// <summary>The events playing now, by their last two path parts.</summary>
+    public static string Playing() => string.Join(", ", Music.Where(path => Bank.InstancesOf(path).Any(i =>
+        i.getPlaybackState(out var state) == FMOD.RESULT.OK && state == FMOD.Studio.PLAYBACK_STATE.PLAYING)).Select(p => p.Substring(13)));
+
+    private static TrackPlaybackSettings[] Tracks(int from, int count) => Music.Skip(from).Take(count).Select(path => new TrackPlaybackSettings
+    {
+        eventPath = path, stopAfterFadeOut = true, canFadeIn = true, fadeInDuration = 1, fadeInCurve = Linear,
+        canFadeOut = true, fadeOutDuration = 1, fadeOutCurve = Linear,
+    }).ToArray();
+
+    private static readonly AnimationCurve Linear = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1));
+
     private static void MainMenu()
     {
         Make<GameScenes>("SceneManager");
+        var music = Make<PersistantSoundtrackController>("Soundtrack");
+        Host.SetField(music, "mainMenuTracks", Tracks(0, 1));
+        Host.SetField(music, "customizationTracks", Tracks(1, 2));
+        Host.SetField(music, "characterTracks", Tracks(3, 5));
+        Host.SetField(music, "inGameTracks", Tracks(8, 4));
+        Host.SetField(music, "mainMenuBuildIndices", new[] { 0 });
+        Host.SetField(music, "customizationBuildIndices", new[] { 1 });
+        Host.SetField(music, "preGameBuildIndices", new[] { 2 });
+        Host.SetField(music, "inGameBuildIndices", new[] { 3, 5 });
+        Host.SetField(music, "postGameBuildIndices", new[] { 4 });
+        Host.SetField(music, "levelTracksVolumeCurve", new AnimationCurve(new Keyframe(0, 1)));
+        Host.SetField(music, "clockTrackVolumeCurve", new AnimationCurve(new Keyframe(0, 0.2f), new Keyframe(360, 1)));
+        Host.SetField(music, "areaLoopFadeOutDurationUponGameEnd", 1f);
+        Make<VolumeControl>("Volume");
         var menu = Make<MainMenuController>("MainMenu");
         Host.SetField(menu, "playSceneBuildIndex", 1);
         Play = ButtonFor("Play", menu.ContinueToPlayScene);

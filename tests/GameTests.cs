@@ -147,6 +147,7 @@ namespace Tests
         {
             Play("Bo", 0, 0, 0, 0);
             Started();
+            Scenes.Run(60);
 
             Host.PressKey(KeyCode.Escape);
 

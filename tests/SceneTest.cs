@@ -20,6 +20,7 @@ namespace Tests
             Scenes.Until("customization", () => Scenes.Loaded(1));
             Scenes.Customize(name, traits);
             Scenes.Until("pre-game", () => Scenes.Loaded(2));
+            Scenes.Run(60);
             Host.Click(Scenes.Proceed);
             Scenes.Until("the level", () => Scenes.Loaded(5));
         }

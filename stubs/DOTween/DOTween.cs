@@ -82,7 +82,7 @@ namespace DG.Tweening
         private static void Update(float deltaTime)
         {
             foreach (var tween in Active.ToArray())
-                if (tween.playing && !tween.killed) tween.Apply(deltaTime);
+                if (tween.playing && !tween.killed) Host.Guard(() => tween.Apply(deltaTime));
         }
     }
 
