@@ -52,6 +52,7 @@ internal static class Program
         Until("the pre-game timer to run out", () => Scenes.Started);
         Run(100);
         Say($"game: music {Scenes.Playing()}");
+        Say($"game: {Scenes.Handicaps()}, wind {(Host.GetField<GameObject>(Scenes.GamePlay, "windEffect").activeSelf ? "on" : "off")}");
         Say($"game: started on screen {Scenes.GamePlay.CurrentScreenIndex}, timer {Scenes.TimerText.text}");
         if (lose)
         {

@@ -19,6 +19,8 @@ using TheStrive.Character;
 using TheStrive.DataClasses;
 using TheStrive.Helper.Collision;
 using TheStrive.Environment;
+using TheStrive.Environment.Obstacles;
+using TheStrive.Environment.Puzzles;
 using TheStrive.Level;
 using TheStrive.Timer;
 using TheStrive.UI;
@@ -54,6 +56,7 @@ public static class Scenes
     public static RankingMenuController Ranking;
     public static Transform Rows;
     public static TriggerEventRelay Goal, Spikes;
+    public static Func<string> Handicaps;
     public static bool Started, Scrolled, Respawned;
 
     /// <summary>Lists the six scenes in the build settings; the host then loads scene 0.</summary>
@@ -367,6 +370,8 @@ public static class Scenes
         Physics.Zone(transition.gameObject, 0.5f);
         Physics.Zone(spikes.gameObject, 0.3f);
         Physics.Zone(goal.gameObject, 0.5f);
+        var puzzle = Puzzle(screen1);
+        var obstacles = new[] { Arrows(start.transform, screen0), Boulders(start.transform, screen0) };
 
         var level = Make<LevelManager>("Level");
         Host.GetField<TriggerEventRelayScreenTransitionDictionary>(level, "screenTransitions")[transition] =
@@ -374,6 +379,61 @@ public static class Scenes
         Host.SetField(level, "mainRespawnInformation", new RespawnInformation { respawnPoint = start.transform, targetCameraRestraint = screen0 });
         Host.SetField(level, "initialCameraBoundingShape", screen0);
         Host.SetField(level, "winEventRelay", goal);
+        Host.SetField(level, "puzzles", new[] { puzzle });
+        Host.SetField(level, "obstacles", obstacles);
+        Handicaps = () => $"puzzle {(puzzle.activeSelf ? "on" : "off")}, obstacles {(obstacles[0].activeSelf ? "on" : "off")}";
+    }
+
+    /// <summary>A lever that opens a gate: the gate stands in the way of the goal until the lever is pulled.</summary>
+    private static GameObject Puzzle(PolygonCollider2D screen)
+    {
+        var puzzle = Make<PuzzleManager>("Puzzle");
+        var lever = Make<Interactable>("Lever", puzzle.transform, 17);
+        lever.gameObject.AddComponent<TriggerEventRelay>().triggerEnter.AddListener((_, _) => lever.Interact());
+        lever.onInteract.AddListener(_ => Say("game: pulls the lever"));
+        Physics.Zone(lever.gameObject, 1);
+        var gate = Make<Interactable>("Gate", puzzle.transform, 18);
+        Host.SetField(gate, "states", new[] { new Interactable.State(), new Interactable.State { active = false, usable = false } });
+        gate.becomeInactive.AddListener(() => Say("game: the gate opens"));
+        Physics.Wall(gate.gameObject);
+        var opens = new ChangeList();
+        Host.SetField(opens, "keys", new[] { new StateObject(lever, -1) });
+        Host.SetField(opens, "objectsToChange", new[] { new StateObject(gate, 1) });
+        Host.SetField(opens, "repeatable", false);
+        Host.SetField(opens, "delayBeforeUnlock", 0.5f);
+        Host.SetField(puzzle, "_lockLists", new[] { opens });
+        return puzzle.gameObject;
+    }
+
+    /// <summary>Arrows shot to the left from behind the start; they vanish when they leave the level.</summary>
+    private static GameObject Arrows(Transform respawnPoint, PolygonCollider2D screen)
+    {
+        var arrow = Host.Prefab("Arrow");
+        arrow.AddComponent<ArrowMover>();
+        arrow.AddComponent<RespawnTrigger>();
+        var spawner = Make<ArrowSpawner>("ArrowSpawner", null, -2);
+        Host.SetField(spawner, "arrowPrefab", arrow);
+        Host.SetField(spawner, "arrowSpawnLocation", spawner.transform);
+        Host.SetField(spawner, "arrowFlightDirection", new Vector2(-1, 0));
+        Host.SetField(spawner, "respawnInformation", new RespawnInformation { respawnPoint = respawnPoint, targetCameraRestraint = screen });
+        Host.GetField<UnityEngine.Events.UnityEvent>(spawner, "arrowSpawned").AddListener(() => Say("game: an arrow flies"));
+        Physics.Spawner(spawner.transform);
+        return spawner.gameObject;
+    }
+
+    /// <summary>Boulders thrown to the right from beyond the goal.</summary>
+    private static GameObject Boulders(Transform respawnPoint, PolygonCollider2D screen)
+    {
+        var boulder = Host.Prefab("Boulder");
+        boulder.AddComponent<Rigidbody2D>();
+        Host.SetField(boulder.AddComponent<RespawnTrigger>(), "respawnInformation", new RespawnInformation { respawnPoint = respawnPoint, targetCameraRestraint = screen });
+        var spawner = Make<BoulderSpawner>("BoulderSpawner", null, 24, 3);
+        Host.SetField(spawner, "boulderPrefab", boulder);
+        Host.SetField(spawner, "boulderSpawnLocation", spawner.transform);
+        Host.SetField(spawner, "boulderSpawnVelocity", new Vector2(4, 0));
+        Host.SetField(spawner, "boulderScale", new Vector2(2, 2));
+        Physics.Spawner(spawner.transform);
+        return spawner.gameObject;
     }
 
     private static void PostGame()
@@ -447,6 +507,9 @@ public static class Scenes
     {
         private static readonly List<(GameObject zone, float halfWidth)> Zones = new();
         private static readonly HashSet<GameObject> Inside = new();
+        private static readonly List<GameObject> Walls = new();
+        private static readonly List<Transform> Spawners = new();
+        private static readonly Collider2D Bounds = new GameObject("bounds").AddComponent<Collider2D>();
         private static GameObject _body;
         private static PlatformerMotor2D _motor;
         private static float _landing;
@@ -455,7 +518,14 @@ public static class Scenes
         {
             Zones.Clear();
             Inside.Clear();
+            Walls.Clear();
+            Spawners.Clear();
         }
+
+        public static void Wall(GameObject wall) => Walls.Add(wall);
+
+        /// <summary>What the spawner makes moves by its rigidbody and leaves the level's bounds, forty units wide.</summary>
+        public static void Spawner(Transform spawner) => Spawners.Add(spawner);
 
         public static void Zone(GameObject zone, float halfWidth) => Zones.Add((zone, halfWidth));
 
@@ -475,7 +545,18 @@ public static class Scenes
 
         public static void Tick()
         {
+            foreach (var spawner in Spawners.Where(s => s))
+                foreach (Transform thrown in spawner)
+                {
+                    if (thrown.TryGetComponent(out Rigidbody2D body))
+                        thrown.position = thrown.position + (Vector3)(body.velocity * Time.deltaTime);
+                    if (Math.Abs(thrown.position.x - 10) > 20 && Inside.Add(thrown.gameObject))
+                        thrown.gameObject.SendMessage("OnTriggerExit2D", Bounds);
+                }
             if (!_body || !_body.activeInHierarchy) return;
+            foreach (var wall in Walls)
+                if (wall && wall.activeInHierarchy && Math.Abs(_body.transform.position.x - wall.transform.position.x) < 0.5f)
+                    _body.transform.position = new Vector3(wall.transform.position.x - 0.5f, _body.transform.position.y);
             if (!_motor.grounded && Time.time >= _landing)
             {
                 var position = _body.transform.position;

@@ -21,8 +21,9 @@ namespace Tests
         [Fact]
         public void TheTraitsSetTheHandicapsAndThePreGameTimerStartsTheGame()
         {
-            Play("Ada", 1, 0, 1, 0);
+            Play("Ada", 1, 1, 1, 1);
 
+            Assert.Equal("puzzle on, obstacles on", Scenes.Handicaps());
             Assert.True(Get<GameObject>(Scenes.GamePlay, "windEffect").activeSelf);
             Assert.True(RespawnLimited);
             Assert.False(Scenes.Player.activeSelf);
@@ -43,6 +44,7 @@ namespace Tests
         {
             Play("Bo", 0, 0, 0, 0);
 
+            Assert.Equal("puzzle off, obstacles off", Scenes.Handicaps());
             Assert.False(Get<GameObject>(Scenes.GamePlay, "windEffect").activeSelf);
             Assert.False(RespawnLimited);
         }
