@@ -1,7 +1,5 @@
-// The start: does the host's part for the game's scripts on the stand-in engine and plays as the user.
-// It lists the scenes by build index, builds each one's objects in code with the game's components and their
-// inspector fields (the scene files' part), loads the main menu, steps the frames, delivers animation events and
-// trigger contacts (the clips' and physics' part) and walks from the main menu to the ranking and out.
+// The start: loads the main menu on the stand-in engine, with the host's part done by Scenes.cs, and plays as the
+// user from the main menu through customization, pre-game and the game to the ranking and out.
 //   dotnet run --project example -- NAME GENDER SKIN SEXUALITY IMMIGRATION [lose] [--data DIR]
 // NAME may be ""; each trait is 0 or 1 in the order of its enum; the data folder may also come from STRIVE_DATA.
 using System;
@@ -42,7 +40,7 @@ internal static class Program
         Say($"customization: music {Scenes.Playing()}");
         Scenes.Customize(words[0], traits);
         Until("the pre-game scene", () => Loaded(2));
-        Run(1);
+        // The customization loops fade out one after the other before the character's theme takes over.
         Run(150);
         Say($"pre-game: music {Scenes.Playing()}");
         Say($"pre-game: preview shows {Scenes.PreviewLook.GetLabel()}; Proceed");
@@ -50,10 +48,10 @@ internal static class Program
         Until("the game scene", () => Loaded(3) && Loaded(5));
 
         Until("the pre-game timer to run out", () => Scenes.Started);
+        Say($"game: started on screen {Scenes.GamePlay.CurrentScreenIndex}, timer {Scenes.TimerText.text}");
+        Say($"game: {Scenes.Handicaps()}, wind {(Host.GetField<GameObject>(Scenes.GamePlay, "windEffect").activeSelf ? "on" : "off")}");
         Run(100);
         Say($"game: music {Scenes.Playing()}");
-        Say($"game: {Scenes.Handicaps()}, wind {(Host.GetField<GameObject>(Scenes.GamePlay, "windEffect").activeSelf ? "on" : "off")}");
-        Say($"game: started on screen {Scenes.GamePlay.CurrentScreenIndex}, timer {Scenes.TimerText.text}");
         if (lose)
         {
             Until("the in-game timer to run out", () => Scenes.LoseButton.activeSelf, 400);

@@ -38,8 +38,6 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target) => Host.KeepOnLoad(target);
 
-        public static T Instantiate<T>(T original) where T : Object => Host.Clone(original, null, null);
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Host.Clone(original, parent, null);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
@@ -53,8 +51,6 @@ namespace UnityEngine
         internal bool asset;
         private bool _activeSelf = true;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -65,7 +61,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get; internal set; }
-        public GameObject gameObject => this;
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy =>
             _activeSelf && !asset && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);

@@ -19,7 +19,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(Host.SceneData data) { _data = data; }
 
         public int buildIndex => _data?.buildIndex ?? -1;
-        public string name => _data?.name;
         public bool isLoaded => _data != null && _data.loaded;
         public bool IsValid() => _data != null;
         public GameObject[] GetRootGameObjects() => _data == null ? Array.Empty<GameObject>() : Host.Roots(_data);
