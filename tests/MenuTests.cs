@@ -15,9 +15,7 @@ namespace Tests
         [Fact]
         public void PlayLoadsCustomizationCancelComesBackAndQuitQuits()
         {
-            Boot();
-            Host.Click(Scenes.Play);
-            Scenes.Until("customization", () => Scenes.Loaded(1));
+            ToCustomization();
 
             Host.SetAxis("Cancel", 1);
             Scenes.Until("the main menu", () => Scenes.Loaded(0));
@@ -40,9 +38,7 @@ namespace Tests
         [Fact]
         public void TheFourPicksEnableStartAndStartStoresTheCharacter()
         {
-            Boot();
-            Host.Click(Scenes.Play);
-            Scenes.Until("customization", () => Scenes.Loaded(1));
+            ToCustomization();
             var female = Scenes.Pickers[0].transform.GetChild(1).GetComponent<Button>();
             Host.Click(Scenes.Pickers[0].transform.GetChild(0).GetComponent<Button>());
             Host.Click(female);
@@ -71,9 +67,7 @@ namespace Tests
         [Fact]
         public void ABlankNameTakesOneFromNames()
         {
-            Boot();
-            Host.Click(Scenes.Play);
-            Scenes.Until("customization", () => Scenes.Loaded(1));
+            ToCustomization();
 
             Scenes.Customize("  ", new[] { 0, 0, 0, 0 });
             Scenes.Run(1);
@@ -85,9 +79,7 @@ namespace Tests
         [Fact]
         public void PreGameShowsTheStoredCharacterAndProceedLoadsTheGame()
         {
-            Boot();
-            Host.Click(Scenes.Play);
-            Scenes.Until("customization", () => Scenes.Loaded(1));
+            ToCustomization();
             Scenes.Customize("Bo", new[] { 1, 0, 1, 0 });
             Scenes.Until("pre-game", () => Scenes.Loaded(2));
             Scenes.Run(1);

@@ -12,12 +12,18 @@ namespace Tests
             Scenes.Run(2);
         }
 
-        /// <summary>From the main menu into the game, until the pre-game timer has run out.</summary>
-        protected static void Play(string name, params int[] traits)
+        /// <summary>From the main menu's Play into the customization scene.</summary>
+        protected static void ToCustomization()
         {
             Boot();
             Host.Click(Scenes.Play);
             Scenes.Until("customization", () => Scenes.Loaded(1));
+        }
+
+        /// <summary>From the main menu into the game, until the level is loaded.</summary>
+        protected static void Play(string name, params int[] traits)
+        {
+            ToCustomization();
             Scenes.Customize(name, traits);
             Scenes.Until("pre-game", () => Scenes.Loaded(2));
             Scenes.Run(60);

@@ -113,6 +113,16 @@ namespace FMOD.Studio
 
         private bool Valid => data != null && !data.released;
 
+        private RESULT Status => Valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+
+        /// <summary>Applies the change to a live instance; a released or empty handle is refused.</summary>
+        private RESULT Change(Action<InstanceData> change)
+        {
+            if (!Valid) return RESULT.ERR_INVALID_HANDLE;
+            change(data);
+            return RESULT.OK;
+        }
+
         public bool isValid() => Valid;
 
         public RESULT start()
@@ -135,36 +145,26 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT setPaused(bool paused)
-        {
-            if (!Valid) return RESULT.ERR_INVALID_HANDLE;
-            data.paused = paused;
-            return RESULT.OK;
-        }
+        public RESULT setPaused(bool paused) => Change(d => d.paused = paused);
 
         public RESULT getPaused(out bool paused)
         {
             paused = Valid && data.paused;
-            return Valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+            return Status;
         }
 
         public RESULT getPlaybackState(out PLAYBACK_STATE state)
         {
             state = Valid ? data.state : PLAYBACK_STATE.STOPPED;
-            return Valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+            return Status;
         }
 
-        public RESULT setVolume(float volume)
-        {
-            if (!Valid) return RESULT.ERR_INVALID_HANDLE;
-            data.volume = volume;
-            return RESULT.OK;
-        }
+        public RESULT setVolume(float volume) => Change(d => d.volume = volume);
 
         public RESULT getVolume(out float volume)
         {
             volume = Valid ? data.volume : 0;
-            return Valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+            return Status;
         }
 
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
@@ -193,43 +193,28 @@ namespace FMOD.Studio
         public RESULT getTimelinePosition(out int position)
         {
             position = Valid ? (int)data.positionMs : 0;
-            return Valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+            return Status;
         }
 
-        public RESULT setCallback(EVENT_CALLBACK callback, EVENT_CALLBACK_TYPE callbackmask = EVENT_CALLBACK_TYPE.ALL)
-        {
-            if (!Valid) return RESULT.ERR_INVALID_HANDLE;
-            data.callback = callback;
-            data.mask = callbackmask;
-            return RESULT.OK;
-        }
+        public RESULT setCallback(EVENT_CALLBACK callback, EVENT_CALLBACK_TYPE callbackmask = EVENT_CALLBACK_TYPE.ALL) =>
+            Change(d => (d.callback, d.mask) = (callback, callbackmask));
 
-        public RESULT setUserData(IntPtr userdata)
-        {
-            if (!Valid) return RESULT.ERR_INVALID_HANDLE;
-            data.userData = userdata;
-            return RESULT.OK;
-        }
+        public RESULT setUserData(IntPtr userdata) => Change(d => d.userData = userdata);
 
         public RESULT getUserData(out IntPtr userdata)
         {
             userdata = Valid ? data.userData : IntPtr.Zero;
-            return Valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+            return Status;
         }
 
         public RESULT getDescription(out EventDescription description)
         {
             description = new EventDescription { data = data?.description };
-            return Valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
+            return Status;
         }
 
         /// <summary>The instance goes once it has stopped.</summary>
-        public RESULT release()
-        {
-            if (!Valid) return RESULT.ERR_INVALID_HANDLE;
-            data.released = true;
-            return RESULT.OK;
-        }
+        public RESULT release() => Change(d => d.released = true);
     }
 
     public struct Bus
