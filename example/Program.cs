@@ -1,5 +1,5 @@
 // The start: loads the main menu on the stand-in engine, with the host's part done by Scenes.cs, and plays as the
-// user from the main menu through customization, pre-game and the game to the ranking and out.
+// user from the main menu through customization, pre-game and the game to the ranking, back by customization and out.
 //   dotnet run --project example -- NAME GENDER SKIN SEXUALITY IMMIGRATION [lose] [--data DIR]
 // NAME may be ""; each trait is 0 or 1 in the order of its enum; the data folder may also come from STRIVE_DATA.
 using System;
@@ -91,8 +91,15 @@ internal static class Program
         Until("the ranking to scroll to the newest run", () => Scenes.Scrolled);
         Say("ranking: Next");
         Host.Click(Scenes.Next);
+        Until("the customization scene", () => Loaded(1));
+        Run(60);
+        Say($"customization: music {Scenes.Playing()}; Cancel");
+        Host.SetAxis("Cancel", 1);
         Until("the main menu", () => Loaded(0));
-        Say("main menu: Quit");
+        Host.SetAxis("Cancel", 0);
+        // The customization loops fade out one after the other before the main menu theme comes back.
+        Run(150);
+        Say($"main menu: music {Scenes.Playing()}; Quit");
         Host.Click(Scenes.Quit);
         Say(Host.QuitRequested ? "quit" : "did not quit");
         foreach (var e in Host.Uncaught) Console.WriteLine(e);

@@ -67,6 +67,8 @@ public static class Scenes
         Physics.Clear();
         foreach (var path in Music.Where(p => !p.EndsWith("ing")))
             Bank.AddEvent(path, 60000, false, path.EndsWith("AreaLoop") ? new[] { "CurrentAreaLoop" } : new string[0]);
+        // The clocks run as long as the game and end by themselves; the soundtrack waits for that after a loss.
+        Bank.AddEvent(Music[8], 360000, true);
         Bank.AddEvent(Music[^2], 4000, true);
         Bank.AddEvent(Music[^1], 4000, true);
         Host.AddScene(0, "MainMenu", MainMenu);
@@ -140,7 +142,7 @@ public static class Scenes
         return button;
     }
 
-    /// <summary>The soundtrack's events, as the bank holds them: all loops but the winning and losing oneshots.</summary>
+    /// <summary>The soundtrack's events, as the bank holds them: all loops but the clocks and the winning and losing oneshots.</summary>
     public static readonly string[] Music =
     {
         "event:/Music/MainMenu", "event:/Music/Customization/Base", "event:/Music/Customization/Top",
@@ -149,9 +151,10 @@ public static class Scenes
         "event:/Music/InGame/Clocks", "event:/Music/InGame/AreaLoop", "event:/Music/InGame/Winning", "event:/Music/InGame/Losing",
     };
 
-    /// <summary>The events playing now, by their last two path parts.</summary>
+    /// <summary>The events heard now (playing, volume above 0), by their last two path parts.</summary>
     public static string Playing() => string.Join(", ", Music.Where(path => Bank.InstancesOf(path).Any(i =>
-        i.getPlaybackState(out var state) == FMOD.RESULT.OK && state == FMOD.Studio.PLAYBACK_STATE.PLAYING)).Select(p => p.Substring(13)));
+        i.getPlaybackState(out var state) == FMOD.RESULT.OK && state == FMOD.Studio.PLAYBACK_STATE.PLAYING
+        && i.getVolume(out var volume) == FMOD.RESULT.OK && volume > 0)).Select(p => p.Substring(13)));
 
     private static TrackPlaybackSettings[] Tracks(int from, int count) => Music.Skip(from).Take(count).Select(path => new TrackPlaybackSettings
     {
@@ -462,6 +465,7 @@ public static class Scenes
             Host.SetField(Ranking, new[] { "traitSpritesGender", "traitSpritesSkinColor", "traitSpritesSexuality", "traitSpritesImmigration" }[i],
                 TraitNames[i].Select(n => new Sprite { name = n }).ToArray());
         Ranking.scrollComplete.AddListener(() => Scrolled = true);
+        Host.SetField(Ranking, "nextSceneBuildIndex", 1);
         Next = ButtonFor("Next", Ranking.TransitionToNextScene);
     }
 

@@ -43,7 +43,7 @@ namespace Tests
             Assert.Equal(20f, scroll.scrollSensitivity);
             Assert.Equal(1 - (2 + 2f / 3) / 3, scroll.verticalNormalizedPosition, 3);
             Host.Click(Scenes.Next);
-            Scenes.Until("the main menu", () => Scenes.Loaded(0));
+            Scenes.Until("customization", () => Scenes.Loaded(1));
         }
     }
 }

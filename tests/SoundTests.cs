@@ -109,8 +109,10 @@ namespace Tests
 
             Assert.Equal(State.Stopped, track.currentTrackState);
             Assert.Equal(1, stopped);
+            var instance = Instance;
             track.Dispose();
-            Assert.False(Instance.isValid());
+            RuntimeManager.StudioSystem.update();
+            Assert.False(instance.isValid());
         }
 
         [Fact]
@@ -147,6 +149,14 @@ namespace Tests
             Scenes.GamePlay.LoadPostGameScene();
             Scenes.Until("the ranking", () => Scenes.Loaded(4));
             Assert.Equal("Character/Base, Character/Sex, Character/Sexuality, InGame/Winning", Scenes.Playing());
+
+            Host.Click(Scenes.Next);
+            Scenes.Until("customization again", () => Scenes.Loaded(1));
+            Scenes.Run(60);
+            Scenes.Customize("Bo", new[] { 0, 1, 0, 1 });
+            Scenes.Until("a second pre-game", () => Scenes.Loaded(2));
+            Scenes.Run(150);
+            Assert.Equal("Character/Base, Character/SkinColor, Character/ImmigrationBackground", Scenes.Playing());
         }
 
         [Fact]

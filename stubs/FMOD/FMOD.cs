@@ -1,7 +1,8 @@
 // Stand-in for the FMOD Studio API and its Unity integration (FMOD, FMOD.Studio, FMODUnity). Not FMOD's code and
-// no sound: instances keep their state, update() moves playing timelines on, a oneshot stops at its length, and
-// STARTED/STOPPED callbacks reach the registered callback with its user data. The events' lengths, oneshot flags
-// and parameters stand in a small table that the host fills (Bank), as a loaded bank would.
+// no sound: instances keep their state, update() moves playing timelines on, a oneshot stops at its length, a
+// released instance stays valid and plays on until it stops, then update() frees it, and STARTED/STOPPED callbacks
+// reach the registered callback with its user data. The events' lengths, oneshot flags and parameters stand in a
+// small table that the host fills (Bank), as a loaded bank would.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,7 +73,7 @@ namespace FMOD.Studio
     {
         public EventData description;
         public PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
-        public bool paused, released;
+        public bool paused, released, freed;
         public float volume = 1, positionMs;
         public readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         public IntPtr userData;
@@ -111,11 +112,11 @@ namespace FMOD.Studio
     {
         internal InstanceData data;
 
-        private bool Valid => data != null && !data.released;
+        private bool Valid => data != null && !data.freed;
 
         private RESULT Status => Valid ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
 
-        /// <summary>Applies the change to a live instance; a released or empty handle is refused.</summary>
+        /// <summary>Applies the change to a live instance; a freed or empty handle is refused.</summary>
         private RESULT Change(Action<InstanceData> change)
         {
             if (!Valid) return RESULT.ERR_INVALID_HANDLE;
@@ -213,7 +214,7 @@ namespace FMOD.Studio
             return Status;
         }
 
-        /// <summary>The instance goes once it has stopped.</summary>
+        /// <summary>Marks the instance for release: it stays valid and plays on until it stops, then update() frees it.</summary>
         public RESULT release() => Change(d => d.released = true);
     }
 
@@ -276,7 +277,11 @@ namespace FMOD.Studio
                     var type = instance.pending.Dequeue();
                     if (instance.callback != null && (instance.mask & type) != 0) instance.callback(type, IntPtr.Zero, IntPtr.Zero);
                 }
-                if (instance.released && instance.state == PLAYBACK_STATE.STOPPED) FMODUnity.Bank.Instances.Remove(instance);
+                if (instance.released && instance.state == PLAYBACK_STATE.STOPPED)
+                {
+                    instance.freed = true;
+                    FMODUnity.Bank.Instances.Remove(instance);
+                }
             }
             return RESULT.OK;
         }

@@ -367,6 +367,8 @@ namespace TheStrive.DataClasses.Soundtrack
                     throw new ArgumentOutOfRangeException(nameof(currentTrackState), currentTrackState, null);
             }
             
+            // An interrupted fade's tween must not complete later and override the new state.
+            currentFadeTween.Kill();
             //Change To New State
             currentTrackState = stateToChangeTo;
             // Read after the state is set so the start check below reflects FMOD's real playback
