@@ -5,6 +5,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using FMODUnity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -33,8 +34,15 @@ internal static class Program
         UnityScenes.LoadScene(0);
         Run(2);
 
-        Say($"main menu: music {Scenes.Playing()}; Play");
+        Say($"main menu: music {Scenes.Playing()}");
+        Scenes.Volume.HandleVolumeSliderChange(0.4f);
+        Say($"main menu: volume slider at 0.4, {Master()}");
+        Scenes.Volume.HandleMuteStatusChange(true);
+        Say($"main menu: mute on, {Master()}");
+        Scenes.Volume.HandleMuteStatusChange(false);
+        Say($"main menu: mute off, {Master()}; Play");
         Host.Click(Scenes.Play);
+        Say($"main menu: the click {(Bank.InstancesOf(Scenes.Click).Any(i => i.getPlaybackState(out var state) == FMOD.RESULT.OK && state == FMOD.Studio.PLAYBACK_STATE.PLAYING) ? "plays" : "is silent")}");
         Until("the customization scene", () => Loaded(1));
         Run(60);
         Say($"customization: music {Scenes.Playing()}");
@@ -107,6 +115,14 @@ internal static class Program
     }
 
     private static void Say(string line) => Scenes.Say(line);
+
+    private static string Master()
+    {
+        var bus = RuntimeManager.GetBus("bus:/Master");
+        bus.getVolume(out float volume);
+        bus.getMute(out bool muted);
+        return $"master bus volume {volume:0.##}{(muted ? ", muted" : "")}";
+    }
 
     private static bool Loaded(int buildIndex) => Scenes.Loaded(buildIndex);
 

@@ -48,6 +48,8 @@ public static class Scenes
     // What the scenes built, for the user to click and read.
     public static Button Play, Quit, Start, Proceed, Next;
     public static TMP_InputField NameField;
+    public static VolumeControl Volume;
+    public const string Click = "event:/Sfx/Click";
     public static ItemPicker[] Pickers;
     public static SpriteResolver PreviewLook;
     public static GamePlayManager GamePlay;
@@ -71,6 +73,7 @@ public static class Scenes
         Bank.AddEvent(Music[8], 360000, true);
         Bank.AddEvent(Music[^2], 4000, true);
         Bank.AddEvent(Music[^1], 4000, true);
+        Bank.AddEvent(Click, 200, true);
         Host.AddScene(0, "MainMenu", MainMenu);
         Host.AddScene(1, "Customization", Customization);
         Host.AddScene(2, "PreGame", PreGame);
@@ -180,10 +183,15 @@ public static class Scenes
         Host.SetField(music, "levelTracksVolumeCurve", new AnimationCurve(new Keyframe(0, 1)));
         Host.SetField(music, "clockTrackVolumeCurve", new AnimationCurve(new Keyframe(0, 0.2f), new Keyframe(360, 1)));
         Host.SetField(music, "areaLoopFadeOutDurationUponGameEnd", 1f);
-        Make<VolumeControl>("Volume");
+        Volume = Make<VolumeControl>("Volume");
         var menu = Make<MainMenuController>("MainMenu");
         Host.SetField(menu, "playSceneBuildIndex", 1);
         Play = ButtonFor("Play", menu.ContinueToPlayScene);
+        var click = Make("ClickSound");
+        click.SetActive(false);
+        Host.SetField(click.AddComponent<OneShotPlayer>(), "soundPath", Click);
+        click.SetActive(true);
+        Play.onClick.AddListener(click.GetComponent<OneShotPlayer>().TryPlayOneShot);
         Quit = ButtonFor("Quit", menu.QuitGame);
     }
 
@@ -453,6 +461,7 @@ public static class Scenes
 
         var container = Make<HeightAdjuster>("Rows");
         Host.GetField<RectOffset>(container.GetComponent<VerticalLayoutGroup>(), "padding").top = 5;
+        container.GetComponent<VerticalLayoutGroup>().spacing = 10;
         Rows = container.transform;
         Ranking = Make<RankingMenuController>("Ranking");
         Host.SetField(Ranking, "scrollAnimationCurve", new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 1)));

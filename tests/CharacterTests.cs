@@ -121,6 +121,7 @@ namespace Tests
             Assert.True(_motor.velocity.x < 0);
             Host.StepSeconds(0.34f);
             Assert.Equal(new[] { "started", "stopped" }, phases);
+            Assert.Equal(8f, _motor.groundSpeed);
             Host.StepSeconds(0.2f);
             Assert.Equal(0f, _relay.GetWindStrength());
             Host.StepSeconds(0.3f);

@@ -79,6 +79,7 @@ namespace Tests
             Play("Bo", 0, 0, 0, 0);
             Started();
             Host.SetAxis("Horizontal", 1);
+            Scenes.Player.GetComponent<PlatformerMotor2D>().velocity = new Vector2(1, 0);
 
             Scenes.Until("the spikes", () => Scenes.Respawned);
             Assert.Equal(12f, X, 3);
@@ -119,6 +120,7 @@ namespace Tests
             Scenes.GamePlay.TriggerLose();
             Host.PressKey(KeyCode.Escape);
             Scenes.Run(2);
+            Host.ReleaseKey(KeyCode.Escape);
 
             var runs = RankingDataManager.ReadAllEntries();
             Assert.Single(runs);
@@ -126,6 +128,8 @@ namespace Tests
             Assert.Equal(1f, runs[0]._runDuration, 1);
             Assert.True(Scenes.Loaded(3));
             Scenes.Until("the prompt", () => Scenes.WinPrompt.activeSelf);
+            Scenes.Run(5);
+            Assert.True(Message("winMessage").IsDisplaying);
             Host.PressKey(KeyCode.Space);
             Scenes.Until("the ranking", () => Scenes.Loaded(4));
         }

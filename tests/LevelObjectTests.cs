@@ -64,13 +64,18 @@ namespace Tests
         {
             foreach (var repeatable in new[] { true, false })
             {
-                var key = Interactable("key");
-                var (_, door) = Puzzle(repeatable, new StateObject(key, -1));
-                key.Interact();
+                var first = Interactable("first");
+                var second = Interactable("second");
+                var (_, door) = Puzzle(repeatable, new StateObject(first, -1), new StateObject(second, -1));
+                first.Interact();
+                second.Interact();
                 Host.StepSeconds(0.12f);
                 door.SwitchState(0);
 
-                key.Interact();
+                first.Interact();
+                Host.StepSeconds(0.12f);
+                Assert.Equal(0, door.StateEnum);
+                second.Interact();
                 Host.StepSeconds(0.12f);
 
                 Assert.Equal(repeatable ? 1 : 0, door.StateEnum);

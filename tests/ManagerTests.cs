@@ -17,16 +17,21 @@ namespace Tests
         {
             var input = new GameObject("input").AddComponent<InputManager>();
             var camera = new GameObject("camera").AddComponent<CameraManager>();
+            var relay = new GameObject("relay").AddComponent<CharacterEventRelay>();
+            var relayCopy = new GameObject("relay copy");
+            relayCopy.AddComponent<CharacterEventRelay>();
             var inputCopy = new GameObject("input copy");
             inputCopy.AddComponent<InputManager>();
             var cameraCopy = new GameObject("camera copy");
             cameraCopy.AddComponent<CameraManager>();
 
-            Assert.True(inputCopy && cameraCopy);
+            Assert.True(inputCopy && cameraCopy && relayCopy);
             Host.Step();
 
             Assert.False(inputCopy);
             Assert.False(cameraCopy);
+            Assert.False(relayCopy);
+            Assert.Same(relay, TheStrive.Manager.ADeactivatableManagerScript<CharacterEventRelay>.Instance);
             Assert.Same(input, InputManager.Instance);
             Assert.Same(camera, CameraManager.Instance);
         }

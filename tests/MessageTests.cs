@@ -53,12 +53,13 @@ namespace Tests
                 Assert.True(message.IsDisplaying);
                 if (end == 0) Host.Click(Scenes.LoseButton.GetComponent<Button>());
                 else Host.PressKey(KeyCode.Space);
-                Scenes.Run(3);
+                Host.Step(3);
             }
 
             Assert.Equal(1, completed);
             Assert.Equal(end != 2, !message.gameObject.activeSelf);
-            if (end == 1) Scenes.Until("the prompt to hide", () => !Scenes.WinPrompt.activeSelf, 1);
+            // The prompt is told to hide; its clip's end never reaches it, since the message hid it first.
+            if (end == 1) Assert.Equal(new[] { "Hide" }, Scenes.WinPrompt.GetComponent<Animator>().told);
         }
     }
 }

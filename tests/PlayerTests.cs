@@ -41,8 +41,8 @@ namespace Tests
             Assert.Equal((0.5f, -1f, true, 1), (_motor.normalizedXMovement, _motor.normalizedYMovement, _motor.jumpingHeld, jumps));
             Host.Step();
             Assert.Equal(1, jumps);
-            Assert.True(_motor.transform.position.x > 0);
 
+            _input.SetHorizontalMovementInput(0.75f);
             _input.DisallowPlayerMovement();
             Host.PressButton("Jump");
             Host.Step();

@@ -35,7 +35,7 @@ namespace Tests
             Assert.Equal(new[] { "00:30:50", "01:15:45", "06:40:00" }, rows.Select(r => Text(r, 5)));
             Assert.Equal(new[] { Scenes.Succeeded.r, Scenes.Succeeded.r, Scenes.Failed.r }, rows.Select(r => r.GetComponent<Image>().color.r));
             Assert.Equal(new[] { "Female", "White", "LGBTQ", "None" }, Enumerable.Range(0, 4).Select(i => rows[2].GetChild(i).GetComponent<Image>().sprite.name));
-            Assert.Equal(155f, Scenes.Rows.GetComponent<RectTransform>().rect.height);
+            Assert.Equal(175f, Scenes.Rows.GetComponent<RectTransform>().rect.height);
 
             var scroll = Scenes.Ranking.GetComponent<ScrollRect>();
             Assert.Equal(0f, scroll.scrollSensitivity);

@@ -141,7 +141,7 @@ namespace Tests
             Host.SetAxis("Horizontal", 1);
             Scenes.Until("screen 1", () => Scenes.GamePlay.CurrentScreenIndex == 1);
             Assert.True(area.getParameterByName("CurrentAreaLoop", out areaIndex) == FMOD.RESULT.OK && areaIndex == 1);
-            Assert.True(Bank.InstancesOf("event:/Music/InGame/Clocks")[0].getVolume(out var clocks) == FMOD.RESULT.OK && clocks > 0.2f);
+            Assert.True(Bank.InstancesOf("event:/Music/InGame/Clocks")[0].getVolume(out var clocks) == FMOD.RESULT.OK && clocks > 0.2f && clocks < 0.3f);
 
             Scenes.GamePlay.TriggerWin();
             Scenes.Run(60);
@@ -197,15 +197,18 @@ namespace Tests
         [Fact]
         public void TheMasterBusGetsMultiplierTimesSliderAndTheMute()
         {
-            var volume = new GameObject("volume").AddComponent<VolumeControl>();
             var bus = RuntimeManager.GetBus("bus:/Master");
+            bus.setVolume(0.1f);
+            bus.setMute(true);
+            var volume = new GameObject("volume").AddComponent<VolumeControl>();
             Assert.True(bus.getVolume(out var level) == FMOD.RESULT.OK && level == 1f);
+            Assert.True(bus.getMute(out var muted) == FMOD.RESULT.OK && !muted);
 
             volume.HandleVolumeSliderChange(0.3f);
             volume.HandleMuteStatusChange(true);
 
             Assert.True(bus.getVolume(out level) == FMOD.RESULT.OK && System.Math.Abs(level - 0.6f) < 1e-5);
-            Assert.True(bus.getMute(out var muted) == FMOD.RESULT.OK && muted);
+            Assert.True(bus.getMute(out muted) == FMOD.RESULT.OK && muted);
         }
     }
 }

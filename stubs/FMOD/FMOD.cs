@@ -43,7 +43,6 @@ namespace FMOD.Studio
 
     public enum STOP_MODE
     {
-        ALLOWFADEOUT,
         IMMEDIATE,
     }
 
@@ -51,12 +50,10 @@ namespace FMOD.Studio
     public struct PARAMETER_ID
     {
         public uint data1;
-        public uint data2;
     }
 
     public struct PARAMETER_DESCRIPTION
     {
-        public string name;
         public PARAMETER_ID id;
     }
 
@@ -103,7 +100,7 @@ namespace FMOD.Studio
             parameter = default;
             int index = data == null ? -1 : Array.IndexOf(data.parameters, name);
             if (index < 0) return RESULT.ERR_EVENT_NOTFOUND;
-            parameter = new PARAMETER_DESCRIPTION { name = name, id = new PARAMETER_ID { data1 = (uint)index + 1 } };
+            parameter = new PARAMETER_DESCRIPTION { id = new PARAMETER_ID { data1 = (uint)index + 1 } };
             return RESULT.OK;
         }
     }

@@ -105,8 +105,10 @@ namespace UnityEngine
             return default;
         }
 
+        /// <summary>Not sent to an inactive object, as Unity documents.</summary>
         public void SendMessage(string methodName, object value = null)
         {
+            if (!activeInHierarchy) return;
             foreach (var c in components.ToArray())
                 if (c is MonoBehaviour b && !b.destroyed) Host.Send(b, methodName, value);
         }
@@ -172,11 +174,7 @@ namespace UnityEngine
         // Rotation about z, in degrees: all a 2D game needs.
         internal float angle;
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value);
-        }
+        public Transform parent => _parent;
 
         public void SetParent(Transform newParent)
         {
@@ -255,7 +253,7 @@ namespace UnityEngine
 
         internal Vector2 size;
 
-        public Rect rect => new Rect(-size.x / 2, -size.y / 2, size.x, size.y);
+        public Rect rect => new Rect { height = size.y };
 
         public void SetSizeWithCurrentAnchors(Axis axis, float value)
         {
@@ -266,8 +264,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-
         public static ScriptableObject CreateInstance(Type type)
         {
             var instance = (ScriptableObject)Activator.CreateInstance(type, true);

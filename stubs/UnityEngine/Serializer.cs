@@ -2,7 +2,6 @@
 // are null (events, arrays, lists, strings, [Serializable] classes) exist before Awake, and Instantiate copies the
 // serialized fields, pointing references inside the copied hierarchy at the copies. Not Unity's code.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -76,10 +75,6 @@ namespace UnityEngine
                     var arrayCopy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
                     for (int i = 0; i < array.Length; i++) arrayCopy.SetValue(Copy(array.GetValue(i), map, depth + 1), i);
                     return arrayCopy;
-                case IList list when value.GetType().IsGenericType:
-                    var listCopy = (IList)Activator.CreateInstance(value.GetType());
-                    foreach (var item in list) listCopy.Add(Copy(item, map, depth + 1));
-                    return listCopy;
             }
             var type = value.GetType();
             if (depth > MaxDepth || type.Assembly == typeof(object).Assembly || !(type.IsValueType || Serializable(type))) return value;
