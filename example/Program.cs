@@ -42,7 +42,7 @@ internal static class Program
         Scenes.Volume.HandleMuteStatusChange(false);
         Say($"main menu: mute off, {Master()}; Play");
         Host.Click(Scenes.Play);
-        Say($"main menu: the click {(Bank.InstancesOf(Scenes.Click).Any(i => i.getPlaybackState(out var state) == FMOD.RESULT.OK && state == FMOD.Studio.PLAYBACK_STATE.PLAYING) ? "plays" : "is silent")}");
+        Say($"main menu: the click {(Scenes.Heard(Scenes.Click) ? "plays" : "is silent")}");
         Until("the customization scene", () => Loaded(1));
         Run(60);
         Say($"customization: music {Scenes.Playing()}");

@@ -154,10 +154,13 @@ public static class Scenes
         "event:/Music/InGame/Clocks", "event:/Music/InGame/AreaLoop", "event:/Music/InGame/Winning", "event:/Music/InGame/Losing",
     };
 
-    /// <summary>The events heard now (playing, volume above 0), by their last two path parts.</summary>
-    public static string Playing() => string.Join(", ", Music.Where(path => Bank.InstancesOf(path).Any(i =>
+    /// <summary>The music heard now, by the last two path parts of its events.</summary>
+    public static string Playing() => string.Join(", ", Music.Where(Heard).Select(p => p.Substring(13)));
+
+    /// <summary>Whether an event is heard: an instance of it plays with a volume above 0.</summary>
+    public static bool Heard(string path) => Bank.InstancesOf(path).Any(i =>
         i.getPlaybackState(out var state) == FMOD.RESULT.OK && state == FMOD.Studio.PLAYBACK_STATE.PLAYING
-        && i.getVolume(out var volume) == FMOD.RESULT.OK && volume > 0)).Select(p => p.Substring(13)));
+        && i.getVolume(out var volume) == FMOD.RESULT.OK && volume > 0);
 
     private static TrackPlaybackSettings[] Tracks(int from, int count) => Music.Skip(from).Take(count).Select(path => new TrackPlaybackSettings
     {
@@ -189,9 +192,10 @@ public static class Scenes
         Play = ButtonFor("Play", menu.ContinueToPlayScene);
         var click = Make("ClickSound");
         click.SetActive(false);
-        Host.SetField(click.AddComponent<OneShotPlayer>(), "soundPath", Click);
+        var sound = click.AddComponent<OneShotPlayer>();
+        Host.SetField(sound, "soundPath", Click);
         click.SetActive(true);
-        Play.onClick.AddListener(click.GetComponent<OneShotPlayer>().TryPlayOneShot);
+        Play.onClick.AddListener(sound.TryPlayOneShot);
         Quit = ButtonFor("Quit", menu.QuitGame);
     }
 
