@@ -170,6 +170,9 @@ namespace Tests
             Scenes.Run(60);
 
             Assert.Equal("InGame/Clocks, InGame/Losing", Scenes.Playing());
+            // Once it ends, the defeat track leaves the soundtrack's table and is freed, so a next loss can add it again.
+            Scenes.Run(200);
+            Assert.Empty(Bank.InstancesOf("event:/Music/InGame/Losing"));
         }
 
         [Fact]

@@ -439,7 +439,11 @@ namespace TheStrive.Soundtrack
             GamePlayManager.Instance.gameWon.RemoveListener(PlayVictoryTrack);
             GamePlayManager.Instance.gameLost.RemoveListener(PlayDefeatTrack);
             FadeOutLevelLoopAtGameEnd();
-            AddTrackToCurrentlyActive(InGameTracks.Losing, MusicState.InGame, inGameTracks[(int)InGameTracks.Losing]).Start(true);
+            AddTrackToCurrentlyActive(InGameTracks.Losing, MusicState.InGame, inGameTracks[(int)InGameTracks.Losing]).Start(true).StoppedPlayback+=info =>
+                    {
+                        _currentlyPlayingTracks.Remove(InGameTracks.Losing);
+                        info.Dispose();
+                    };
         }
         
         private void FadeOutLevelLoopAtGameEnd()
