@@ -55,11 +55,12 @@ namespace Tests
             Assert.Empty(Step(() => { }));
             Assert.Equal(new[] { "turned -1", "x -0.5" }, Step(() => _motor.normalizedXMovement = -0.5f));
             Assert.Empty(Step(() => _motor.normalizedXMovement = -0.53f));
+            Assert.Equal(new[] { "x -0.56" }, Step(() => _motor.normalizedXMovement = -0.56f));
             Assert.Equal(new[] { "airborne", "y 3" }, Step(() => { _motor.grounded = false; _motor.velocity = new Vector2(0, 3); }));
             Assert.Equal(new[] { "cling" }, Step(() => { _motor.onCorner = true; _motor.velocity = new Vector2(0, 3.04f); }));
-            Assert.Equal(new[] { "cling end", "climb" }, Step(() => { _motor.onCorner = false; _motor.onLadder = true; }));
+            Assert.Equal(new[] { "y 3.08", "cling end", "climb" }, Step(() => { _motor.onCorner = false; _motor.onLadder = true; _motor.velocity = new Vector2(0, 3.08f); }));
             Assert.Equal(new[] { "climb end", "x 0" }, Step(() => _motor.onLadder = false));
-            Assert.Equal(new[] { "x -0.53" }, Step(() => { }));
+            Assert.Equal(new[] { "x -0.56" }, Step(() => { }));
             Assert.Equal(new[] { "jumped", "landed 2 1", "slipping", "corner jump" }, Step(() =>
             {
                 _motor.amountFallen = 2;

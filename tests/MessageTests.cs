@@ -45,12 +45,16 @@ namespace Tests
             int completed = 0;
             message.completed.AddListener(() => completed++);
 
+            // A key still held from before the message does not end it; a new press does.
+            Host.PressKey(KeyCode.Space);
+            Host.Step();
             message.ShowMessage();
-            Scenes.Run(10);
+            Scenes.Run(20);
             if (end != 2)
             {
                 Assert.Equal(0, completed);
                 Assert.True(message.IsDisplaying);
+                Host.ReleaseKey(KeyCode.Space);
                 if (end == 0) Host.Click(Scenes.LoseButton.GetComponent<Button>());
                 else Host.PressKey(KeyCode.Space);
                 Host.Step(3);
@@ -60,6 +64,14 @@ namespace Tests
             Assert.Equal(end != 2, !message.gameObject.activeSelf);
             // The prompt is told to hide; its clip's end never reaches it, since the message hid it first.
             if (end == 1) Assert.Equal(new[] { "Hide" }, Scenes.WinPrompt.GetComponent<Animator>().told);
+            if (end != 0) return;
+            // Shown again, the button still raises pressed once a click.
+            int pressed = 0;
+            Scenes.LoseButton.GetComponent<ProceedButton>().pressed.AddListener(() => pressed++);
+            message.ShowMessage();
+            Scenes.Run(20);
+            Host.Click(Scenes.LoseButton.GetComponent<Button>());
+            Assert.Equal((1, 2), (pressed, completed));
         }
     }
 }

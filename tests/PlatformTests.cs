@@ -43,6 +43,7 @@ namespace Tests
             var controller = Inactive("blink").AddComponent<BlinkPlatformController>();
             var groupType = typeof(BlinkPlatformController).GetNestedType("BlinkPlatformGroup", System.Reflection.BindingFlags.NonPublic);
             var groups = System.Array.CreateInstance(groupType, 2);
+            var activated = new List<string>();
             foreach (var (i, platform, off, on, startOff) in new[] { (0, fast, 0.1f, 0.1f, false), (1, slow, 0.3f, 0.5f, true) })
             {
                 var group = System.Activator.CreateInstance(groupType);
@@ -50,6 +51,9 @@ namespace Tests
                 Set(group, "timeToStayDeactivated", off);
                 Set(group, "timeToStayActivated", on);
                 Set(group, "startDeactivated", startOff);
+                var becameActive = new UnityEngine.Events.UnityEvent();
+                becameActive.AddListener(() => activated.Add(platform.name));
+                Set(group, "becomeActive", becameActive);
                 groups.SetValue(group, i);
             }
             Set(controller, "blinkPlatformGroups", groups);
@@ -63,6 +67,7 @@ namespace Tests
             }
 
             Assert.Equal(new[] { (true, false), (false, false), (true, false), (false, true), (true, true) }, states);
+            Assert.Equal(new[] { "fast", "slow", "fast" }, activated);
         }
 
         [Fact]

@@ -41,7 +41,7 @@ namespace Tests
             Assert.Equal(0f, scroll.scrollSensitivity);
             Scenes.Until("the scroll", () => Scenes.Scrolled, 3);
             Assert.Equal(20f, scroll.scrollSensitivity);
-            Assert.Equal(1 - (2 + 2f / 3) / 3, scroll.verticalNormalizedPosition, 3);
+            Assert.Equal(1 - (2 + 0.5f) / 3, scroll.verticalNormalizedPosition, 3);
             Host.Click(Scenes.Next);
             Scenes.Until("customization", () => Scenes.Loaded(1));
         }

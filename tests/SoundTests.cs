@@ -46,6 +46,7 @@ namespace Tests
         public void StartAndStopFadeThroughTheirStatesAndReportThem()
         {
             var track = Track();
+            Assert.Equal(track, Track());
             var events = new List<string>();
             track.StartedPlayback += _ => events.Add("started");
             track.FadeInEnded += _ => events.Add("faded in");
@@ -144,7 +145,9 @@ namespace Tests
             Assert.True(Bank.InstancesOf("event:/Music/InGame/Clocks")[0].getVolume(out var clocks) == FMOD.RESULT.OK && clocks > 0.2f && clocks < 0.3f);
 
             Scenes.GamePlay.TriggerWin();
-            Scenes.Run(60);
+            Scenes.Run(30);
+            Assert.True(area.getVolume(out _, out var fading) == FMOD.RESULT.OK && fading > 0.3f && fading < 0.7f);
+            Scenes.Run(30);
             Assert.Equal("InGame/Winning", Scenes.Playing());
             Scenes.GamePlay.LoadPostGameScene();
             Scenes.Until("the ranking", () => Scenes.Loaded(4));

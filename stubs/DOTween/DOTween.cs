@@ -1,6 +1,6 @@
 // Stand-in for DOTween (DG.Tweening): float tweens that move their value with the frames. Not DOTween's code.
 // A tween plays from creation, reads its start value on its first frame, eases linearly or by an AnimationCurve,
-// calls onComplete at the end and stays restartable (no auto-kill).
+// calls onComplete at the end and is then killed, unless SetAutoKill(false) keeps it for a restart.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -13,7 +13,7 @@ namespace DG.Tweening
     public abstract class Tween
     {
         public TweenCallback onComplete;
-        internal bool playing = true, started, complete, killed;
+        internal bool playing = true, started, complete, killed, autoKill = true;
         internal float elapsed;
 
         internal abstract void Apply(float deltaTime);
@@ -52,6 +52,7 @@ namespace DG.Tweening
             complete = true;
             DOTween.Active.Remove(this);
             onComplete?.Invoke();
+            if (autoKill) this.Kill();
         }
 
         internal override void Rewind()
@@ -122,6 +123,12 @@ namespace DG.Tweening
             if (t == null) return;
             t.killed = true;
             DOTween.Active.Remove(t);
+        }
+
+        public static T SetAutoKill<T>(this T t, bool autoKillOnCompletion) where T : Tween
+        {
+            if (t != null) t.autoKill = autoKillOnCompletion;
+            return t;
         }
 
         public static T SetEase<T>(this T t, AnimationCurve animCurve) where T : Tweener

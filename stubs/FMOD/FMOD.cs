@@ -1,8 +1,8 @@
 // Stand-in for the FMOD Studio API and its Unity integration (FMOD, FMOD.Studio, FMODUnity). Not FMOD's code and
-// no sound: instances keep their state, update() moves playing timelines on, a oneshot stops at its length, a
-// released instance stays valid and plays on until it stops, then update() frees it, and STARTED/STOPPED callbacks
-// reach the registered callback with its user data. The events' lengths, oneshot flags and parameters stand in a
-// small table that the host fills (Bank), as a loaded bank would.
+// no sound: instances keep their state, update() applies their volumes and moves playing timelines on, a oneshot
+// stops at its length, a released instance stays valid and plays on until it stops, then update() frees it, and
+// STARTED/STOPPED callbacks reach the registered callback with the instance's pointer. The events' lengths, oneshot
+// flags and parameters stand in a small table that the host fills (Bank), as a loaded bank would.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,9 +71,9 @@ namespace FMOD.Studio
         public EventData description;
         public PLAYBACK_STATE state = PLAYBACK_STATE.STOPPED;
         public bool paused, released, freed;
-        public float volume = 1, positionMs;
+        public float volume = 1, finalVolume, positionMs;
         public readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
-        public IntPtr userData;
+        public IntPtr userData, handle;
         public EVENT_CALLBACK callback;
         public EVENT_CALLBACK_TYPE mask;
         public readonly Queue<EVENT_CALLBACK_TYPE> pending = new Queue<EVENT_CALLBACK_TYPE>();
@@ -108,6 +108,9 @@ namespace FMOD.Studio
     public struct EventInstance
     {
         internal InstanceData data;
+
+        /// <summary>The instance behind a callback's event pointer; a freed one is an invalid handle.</summary>
+        public EventInstance(IntPtr ptr) => data = FMODUnity.Bank.Instances.Find(i => i.handle == ptr);
 
         private bool Valid => data != null && !data.freed;
 
@@ -163,6 +166,13 @@ namespace FMOD.Studio
         {
             volume = Valid ? data.volume : 0;
             return Status;
+        }
+
+        /// <summary>finalvolume is the volume the last update() applied.</summary>
+        public RESULT getVolume(out float volume, out float finalvolume)
+        {
+            finalvolume = Valid ? data.finalVolume : 0;
+            return getVolume(out volume);
         }
 
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
@@ -260,6 +270,7 @@ namespace FMOD.Studio
             float elapsedMs = UnityEngine.Time.unscaledDeltaTime * 1000;
             foreach (var instance in FMODUnity.Bank.Instances.ToArray())
             {
+                instance.finalVolume = instance.volume;
                 if (instance.state == PLAYBACK_STATE.PLAYING && !instance.paused)
                 {
                     instance.positionMs += elapsedMs;
@@ -272,7 +283,7 @@ namespace FMOD.Studio
                 while (instance.pending.Count > 0)
                 {
                     var type = instance.pending.Dequeue();
-                    if (instance.callback != null && (instance.mask & type) != 0) instance.callback(type, IntPtr.Zero, IntPtr.Zero);
+                    if (instance.callback != null && (instance.mask & type) != 0) instance.callback(type, instance.handle, IntPtr.Zero);
                 }
                 if (instance.released && instance.state == PLAYBACK_STATE.STOPPED)
                 {
@@ -304,6 +315,7 @@ namespace FMODUnity
         internal static readonly Dictionary<string, EventData> Events = new Dictionary<string, EventData>();
         internal static readonly Dictionary<string, BusData> Buses = new Dictionary<string, BusData>();
         internal static readonly List<InstanceData> Instances = new List<InstanceData>();
+        internal static long LastHandle;
 
         static Bank() => UnityEngine.Host.Resetting += Clear;
 
@@ -338,7 +350,7 @@ namespace FMODUnity
 
         public static EventInstance CreateInstance(Guid guid)
         {
-            var instance = new InstanceData { description = Bank.Find(guid) };
+            var instance = new InstanceData { description = Bank.Find(guid), handle = new IntPtr(++Bank.LastHandle) };
             Bank.Instances.Add(instance);
             return new EventInstance { data = instance };
         }

@@ -104,6 +104,7 @@ namespace UnityEngine
         public static float Sign(float f) => f >= 0 ? 1 : -1;
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Clamp01(float f) => f < 0 ? 0 : f > 1 ? 1 : f;
+        public static float Max(float a, float b) => Math.Max(a, b);
     }
 
     public static class Random

@@ -52,7 +52,7 @@ namespace UnityEngine
         public static bool GetButton(string buttonName) => ButtonsHeld.Contains(buttonName);
         public static bool GetButtonDown(string buttonName) => ButtonsDown.Contains(buttonName);
         public static bool GetKeyDown(KeyCode key) => KeysDown.Contains(key);
-        public static bool anyKey => KeysHeld.Count > 0 || ButtonsHeld.Count > 0;
+        public static bool anyKeyDown => KeysDown.Count > 0 || ButtonsDown.Count > 0;
 
         internal static void EndFrame()
         {

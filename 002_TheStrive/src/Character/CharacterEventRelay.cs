@@ -166,14 +166,13 @@ namespace TheStrive.Character
             //check normalized x movement
             float normalizedXMovementNow = _platformerMotor2D.normalizedXMovement;
 
-            // Changes of 0.05 or less are ignored, so small jitter does not flood listeners, e.g.
-            // 0.50 to 0.53 is skipped.
+            // Changes of 0.05 or less since the last reported value are ignored, so small jitter
+            // does not flood listeners, e.g. 0.50 to 0.53 is skipped, but a slow ramp is reported.
             if (Math.Abs(normalizedXMovementNow - _normalizedXMovementLastFrame) > .05)
             {
                 XMovementChanged?.Invoke(normalizedXMovementNow);
+                _normalizedXMovementLastFrame = normalizedXMovementNow;
             }
-
-            _normalizedXMovementLastFrame = normalizedXMovementNow;
 
             //check y movement
             float yMovementNow = _platformerMotor2D.velocity.y;
@@ -182,9 +181,8 @@ namespace TheStrive.Character
             if (Math.Abs(yMovementNow - _yVelocityLastFrame) > .05)
             {
                 YVelocityChanged?.Invoke(yMovementNow);
+                _yVelocityLastFrame = yMovementNow;
             }
-
-            _yVelocityLastFrame = yMovementNow;
 
             //check if on corner
             bool isOnCornerNow = _platformerMotor2D.IsOnCorner();

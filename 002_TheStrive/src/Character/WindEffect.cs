@@ -40,6 +40,8 @@ namespace TheStrive.Character
 
         private float _timeToNextChange;
 
+        private Tweener _windStrengthTween;
+
         #endregion
 
         #region Event Functions
@@ -118,8 +120,9 @@ namespace TheStrive.Character
         {
             PlayerControllerManager.Instance.StopWindEffect();
             // Tweens the relay's wind strength down to 0 over timeToFullStop, starting from
-            // whatever value it currently has.
-            DOTween.To(Instance.GetWindStrength, Instance.SetWindStrength, 0f, timeToFullStop);
+            // whatever value it currently has; a gust still rising stops there.
+            _windStrengthTween.Kill();
+            _windStrengthTween = DOTween.To(Instance.GetWindStrength, Instance.SetWindStrength, 0f, timeToFullStop);
             
             windStopped?.Invoke();
         }
@@ -128,8 +131,9 @@ namespace TheStrive.Character
         {
             PlayerControllerManager.Instance.StartWindEffect();
             // Tweens wind strength up to 1 from its current value, so a gust that starts mid
-            // fade-out continues smoothly.
-            DOTween.To(Instance.GetWindStrength, Instance.SetWindStrength, 1f, timeToFullStrength);
+            // fade-out continues smoothly; the fade-out is killed so it no longer writes.
+            _windStrengthTween.Kill();
+            _windStrengthTween = DOTween.To(Instance.GetWindStrength, Instance.SetWindStrength, 1f, timeToFullStrength);
             
             windStarted?.Invoke();
         }

@@ -154,8 +154,8 @@ namespace TheStrive.DataClasses
             }
 
             // The tween only counts the delay; _temp is a dummy target and Unlock runs on
-            // completion.
-            _unlockTween = DOTween.To(() => _temp, val => _temp = val, 1f, delayBeforeUnlock);
+            // completion. It is kept alive after completing so a repeatable list can restart it.
+            _unlockTween = DOTween.To(() => _temp, val => _temp = val, 1f, delayBeforeUnlock).SetAutoKill(false);
 
             _unlockTween.Pause();
 

@@ -23,9 +23,9 @@ namespace TheStrive.Helper {
         }
         
         public static string LoadRandomName() {
-            // the asset is loaded on every call; each line is trimmed so Windows line endings
-            // leave no trailing '\r'
-            string[] names = Resources.Load<TextAsset>("Names").text.Split('\n');
+            // the asset is loaded on every call; a final line break leaves no empty entry, and
+            // each line is trimmed so Windows line endings leave no trailing '\r'
+            string[] names = Resources.Load<TextAsset>("Names").text.Trim().Split('\n');
             return names[Random.Range(0, names.Length)].Trim('\n', '\r', ' ');
         }
     }

@@ -451,12 +451,12 @@ namespace TheStrive.Soundtrack
             if (_currentlyPlayingTracks.TryGetValue(InGameTracks.AreaLoop, out var area_loop))
             {
                 // Tweens the volume straight to 0 instead of using FadeOut, so the loop ends over
-                // areaLoopFadeOutDurationUponGameEnd rather than its own fade settings. Update
-                // keeps writing the curve volume to it while the tween runs.
+                // areaLoopFadeOutDurationUponGameEnd rather than its own fade settings. It leaves
+                // the playing tracks first, so Update's volume curve does not overwrite the fade.
+                _currentlyPlayingTracks.Remove(InGameTracks.AreaLoop);
                 DOTween.To(area_loop.GetTrackVolume, value => area_loop.SetTrackVolume(value), 0.0f,
                     areaLoopFadeOutDurationUponGameEnd).onComplete += () =>
                 {
-                    _currentlyPlayingTracks.Remove(InGameTracks.AreaLoop);
                     area_loop.Dispose();
                 };
             }

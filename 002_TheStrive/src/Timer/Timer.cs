@@ -119,11 +119,12 @@ namespace TheStrive.Timer
       {
          if (!_isRunning) return;
          
-         // Every frame raises timerUpdated twice, once from the setter and once below.
-         RemainingTime -= unscaled ? Time.unscaledDeltaTime : Time.deltaTime;
+         // Every frame raises timerUpdated twice, once from the setter and once below. The time
+         // is clamped to zero before the setter raises it, so listeners never get a negative time.
+         RemainingTime = Mathf.Max(RemainingTime - (unscaled ? Time.unscaledDeltaTime : Time.deltaTime), 0);
 
          bool isTimeUp = IsTimeUp;
-         // Clamps to zero so listeners never get a negative time.
+         // Already zero here; the frame the time runs out raises timerUpdated once more.
          if (isTimeUp) RemainingTime = 0;
 
          timerUpdated?.Invoke(RemainingTime);

@@ -13,6 +13,7 @@ namespace TheStrive.UI {
         [SerializeField] private      string[]      itemAnimationPrefixes;
         public                        int           CurrentlySelectedIndex => GetIndex(_currentlySelectedItem);
         public                        UnityEvent    selectionChanged;
+        private readonly              Dictionary<Button, UnityAction> _itemListeners = new Dictionary<Button, UnityAction>();
 
         /// <summary>
         /// Keeps one animation prefix per child button, but resizing discards all entered prefixes.
@@ -57,15 +58,15 @@ namespace TheStrive.UI {
 
         private void SubscribeToItemInteractions() {
             foreach (Button item in _items) {
-                item.onClick.AddListener(() => SelectItem(item) );
+                _itemListeners[item] = () => SelectItem(item);
+                item.onClick.AddListener(_itemListeners[item]);
             }
         }
         
         private void UnsubscribeFromItemInteractions() {
             foreach (Button item in _items) {
-                // A new lambda is a different delegate from the one added, so this removal does
-                // not match the subscribed listener.
-                item.onClick.RemoveListener(() => SelectItem(item) );
+                // Removes the very delegate that was added; a new lambda would not match it.
+                item.onClick.RemoveListener(_itemListeners[item]);
             }
         }
 

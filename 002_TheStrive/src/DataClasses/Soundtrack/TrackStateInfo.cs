@@ -306,10 +306,13 @@ namespace TheStrive.DataClasses.Soundtrack
 
         /// <summary>
         /// Clears the callback and user data before freeing the handle so FMOD cannot read a freed
-        /// pointer. FadeOutStart is not cleared here.
+        /// pointer, and kills the tweens so none acts on the released instance.
         /// </summary>
         public void Dispose()
         {
+            currentFadeTween.Kill();
+            StopPlayTimeUntilFadeoutTween();
+            FadeOutStart = null;
             StartedPlayback = null;
             StoppedPlayback = null;
             PausedPlayback = null;
@@ -573,10 +576,10 @@ namespace TheStrive.DataClasses.Soundtrack
         /// The other half of this is in ProcessCallbacks. This is called when FMOD has an event for StopEvent or StartEvent
         /// </summary>
         [MonoPInvokeCallback(typeof(EVENT_CALLBACK))]
-        private FMOD.RESULT StoppedCallback(EVENT_CALLBACK_TYPE type, IntPtr @event, IntPtr parameters)
+        private static FMOD.RESULT StoppedCallback(EVENT_CALLBACK_TYPE type, IntPtr @event, IntPtr parameters)
         {
             //Get a handle to a GCHandle object for use in IntPtr (FMOD) land
-            FMOD.RESULT result = _eventInstance.getUserData(out IntPtr userData);
+            FMOD.RESULT result = new EventInstance(@event).getUserData(out IntPtr userData);
 
             if (result != FMOD.RESULT.OK)
             {
@@ -608,7 +611,7 @@ namespace TheStrive.DataClasses.Soundtrack
         /// </summary>
         public override bool Equals(object obj)
         {
-            return obj is TrackStateInfo info && info.ID == ID;
+            return obj is TrackStateInfo info && Equals(info);
         }
 
         protected bool Equals(TrackStateInfo other)

@@ -45,8 +45,9 @@ namespace TheStrive.Environment.Platforms
                     _blinkPlatformStates[i].timeSinceLastSwitch = 0f;
                     _blinkPlatformStates[i].currentlyActive = !_blinkPlatformStates[i].currentlyActive;
                     SetGroupActive(blinkPlatformGroups[i].platforms, _blinkPlatformStates[i].currentlyActive);
-                    // Raised on every switch, both when the group turns on and when it turns off.
-                    blinkPlatformGroups[i].becomeActive?.Invoke();
+                    // Raised only when the group turns on, after its platforms are shown.
+                    if (_blinkPlatformStates[i].currentlyActive)
+                        blinkPlatformGroups[i].becomeActive?.Invoke();
                 }
             }
         }

@@ -48,6 +48,9 @@ namespace TheStrive.UI.Customization
             SubscribeToPickerEvents();
             startButton.onClick.AddListener(TriggerTransitionToNextScene);
             DeactivateStartButton();
+            // On a re-enable Start does not run again, so selections kept in the pickers enable
+            // the button here.
+            TraitsUpdatedHandler();
         }
 
         private void OnDisable()

@@ -30,9 +30,9 @@ namespace TheStrive.UI.MessageDisplay {
             }
             
             if (anyKey) {
-                // Input.anyKey is true while any key is held, so this fires on the first frame one
-                // is down.
-                if (Input.anyKey) {
+                // Input.anyKeyDown is true only in the frame a key goes down, so a key still held
+                // from before the activation does not count.
+                if (Input.anyKeyDown) {
                     triggered?.Invoke();
                     // Deactivates after one trigger so a held key does not fire again.
                     Deactivate();

@@ -86,10 +86,11 @@ namespace TheStrive.UI.MessageDisplay
                     AnimationCompleteCallback();
                     break;
                 case MessageAnimationType.TextPrint:
-                    textPrinter.StartPrinting();
                     // The listener is removed again in AnimationCompleteCallback, so repeated
-                    // shows do not stack callbacks.
+                    // shows do not stack callbacks. It is added first, since a printer with no
+                    // lines completes at once.
                     textPrinter.complete.AddListener(AnimationCompleteCallback);
+                    textPrinter.StartPrinting();
                     break;
                 case MessageAnimationType.UnityAnimation:
                     messageAnimator.SetTrigger("ShowMessage");

@@ -12,8 +12,9 @@ namespace TheStrive.UI.MessageDisplay
         public void Activate()
         {
             gameObject.SetActive(true);
-            // Each Activate adds another onClick listener, so activating twice makes one click
-            // raise pressed twice.
+            // The listener is removed before it is added, so activating twice still makes one
+            // click raise pressed once.
+            GetComponent<Button>().onClick.RemoveListener(OnClickHandler);
             GetComponent<Button>().onClick.AddListener(OnClickHandler);
         }
 

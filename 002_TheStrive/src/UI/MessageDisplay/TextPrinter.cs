@@ -33,6 +33,7 @@ namespace TheStrive.UI.MessageDisplay
         private bool _printing;
         private int _currentMessageIndex;
         private float _timePrintingCurrentMessage;
+        private int _lettersPrinted;
         
         private Line CurrentLine => lines[_currentMessageIndex];
 
@@ -87,8 +88,9 @@ namespace TheStrive.UI.MessageDisplay
             }
             
             // Rebuilds the text only when the letter count changes, so printedLetter fires once
-            // per new letter.
-            if (lettersToPrint == textBox.text.Length) return;
+            // per new letter. The count is kept per line, since the box still holds the previous
+            // line until the new one's first rebuild.
+            if (lettersToPrint == _lettersPrinted && lettersToPrint == textBox.text.Length) return;
                     
             //sadly c# strings are immutable, so we need to create a new one for every letter...
             string textInBox = "";
@@ -96,6 +98,7 @@ namespace TheStrive.UI.MessageDisplay
                 textInBox += CurrentLine.text[i];
 
             textBox.text = textInBox;
+            _lettersPrinted = lettersToPrint;
             printedLetter?.Invoke();
         }
 
@@ -107,6 +110,7 @@ namespace TheStrive.UI.MessageDisplay
             if (nextMessageIndex < lines.Length)
             {
                 _currentMessageIndex = nextMessageIndex;
+                _lettersPrinted = 0;
                 // Negative start time makes Update wait delayBefore seconds before the first
                 // letter.
                 _timePrintingCurrentMessage = -CurrentLine.delayBefore;

@@ -55,7 +55,7 @@ namespace TheStrive.UI.Ranking {
             
             // Maps the run's index to a normalized position from the top: index 5 of 10 gives 1 -
             // (5 + 0.5) / 10 = 0.45.
-            var scrollTarget = 1 - (lastRunIndex + ((float)lastRunIndex / _displayedRunDetails.Count)) / _displayedRunDetails.Count;
+            var scrollTarget = 1 - (lastRunIndex + 0.5f) / _displayedRunDetails.Count;
             
             // Starts at the top so the animation always scrolls down to the run.
             runDetailsScrollRect.verticalNormalizedPosition = 1f;
