@@ -12,7 +12,7 @@ namespace PC2D
 		private float _movementProgress;
 		private bool _movingForwards;
 		private MovingPlatformMotor2D _mpMotor;
-		private Vector2 NextMoveStep;
+		private Vector2 _nextMoveStep;
 
 		private void OnEnable()
 		{
@@ -25,9 +25,9 @@ namespace PC2D
 		{
 			// Applies the step computed in the previous physics tick, so the velocity given to the
 			// motor matches the move actually made next.
-			transform.position = transform.position + (Vector3)NextMoveStep;
-			NextMoveStep = CalculateNextMoveStep();
-			_mpMotor.velocity = NextMoveStep;
+			transform.position = transform.position + (Vector3)_nextMoveStep;
+			_nextMoveStep = CalculateNextMoveStep();
+			_mpMotor.velocity = _nextMoveStep;
 		}
 
 		private Vector2 CalculateNextMoveStep()

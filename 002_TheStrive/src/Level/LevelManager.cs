@@ -89,7 +89,7 @@ namespace TheStrive.Level {
             }
         }
 
-        private void TryTriggerWin(TriggerEventRelay triggerEventRelay, Collider2D arg1) {
+        private void TryTriggerWin(TriggerEventRelay triggerEventRelay, Collider2D triggeringCollider) {
             GamePlayManager.Instance.TriggerWin();
         }
 
