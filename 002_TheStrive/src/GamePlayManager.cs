@@ -229,8 +229,7 @@ namespace TheStrive {
         /// </summary>
         private void DeactivatePlayer(bool delayOneFrame = false) {
             if (delayOneFrame) {
-                IEnumerator deactivateAfterAFrame = DeactivatePlayerInOneFrame();
-                StartCoroutine(deactivateAfterAFrame);
+                StartCoroutine(DeactivatePlayerInOneFrame());
                 return;
             }
             
