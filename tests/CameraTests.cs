@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J14: camera follow, fades and confiner, partial parallax.</summary>
+    /// <summary>Camera follow, fades and confiner, partial parallax.</summary>
     public class CameraTests : EngineTest
     {
         [Fact]

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J12 the wind effect, J13 the character's relays.</summary>
+    /// <summary>The wind effect, the character's relays.</summary>
     public class CharacterTests : EngineTest
     {
         private readonly PlatformerMotor2D _motor;

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J4 game start, J5 screen transitions, J6 respawn, J7 win, lose and save.</summary>
+    /// <summary>Game start, screen transitions, respawn, win, lose and save.</summary>
     public class GameTests : SceneTest
     {
         private static bool MovementAllowed => Get<bool>(Get<object>(InputManager.Instance, "_inputData"), "IsMovementInputAllowed");

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J15 puzzles, J16 obstacles.</summary>
+    /// <summary>Puzzles, obstacles.</summary>
     public class LevelObjectTests : EngineTest
     {
         private static Interactable Interactable(string name, params Interactable.State[] states)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J22: the manager bases of both parts.</summary>
+    /// <summary>The manager bases of both parts.</summary>
     public class ManagerTests : EngineTest
     {
         private class PersistentProbe : PlayerController.Manager.APersistantSingletonManagerScript<PersistentProbe> { }

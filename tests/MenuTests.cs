@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J1 main menu, J2 customization, J3 pre-game.</summary>
+    /// <summary>Main menu, customization, pre-game.</summary>
     public class MenuTests : SceneTest
     {
         [Fact]

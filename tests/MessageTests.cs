@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J18: messages and the text printer.</summary>
+    /// <summary>Messages and the text printer.</summary>
     public class MessageTests : SceneTest
     {
         [Fact]

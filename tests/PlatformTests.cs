@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J17: alternating, blinking and moving platforms.</summary>
+    /// <summary>Alternating, blinking and moving platforms.</summary>
     public class PlatformTests : EngineTest
     {
         [Fact]

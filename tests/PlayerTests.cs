@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J10 input gating through PlayerController2D, J11 the controller manager, ladder zones and debug tint.</summary>
+    /// <summary>Input gating through PlayerController2D, the controller manager, ladder zones and debug tint.</summary>
     public class PlayerTests : EngineTest
     {
         private readonly InputManager _input;

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J8: the ranking screen.</summary>
+    /// <summary>The ranking screen.</summary>
     public class RankingTests : SceneTest
     {
         [Fact]

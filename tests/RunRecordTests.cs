@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J9: run records, their string form, their order and the ranking file.</summary>
+    /// <summary>Run records, their string form, their order and the ranking file.</summary>
     public class RunRecordTests : EngineTest
     {
         private static readonly Traits Traits = new Traits

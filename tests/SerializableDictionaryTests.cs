@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J23: the dictionary goes to arrays and back, with and without a storage class.</summary>
+    /// <summary>The dictionary goes to arrays and back, with and without a storage class.</summary>
     public class SerializableDictionaryTests : EngineTest
     {
         private class NameStorage : SerializableDictionary.Storage<string> { }

@@ -9,7 +9,7 @@ using State = TheStrive.DataClasses.Soundtrack.TrackStateInfo.TrackState;
 
 namespace Tests
 {
-    /// <summary>J20 the soundtrack and its tracks, J21 one-shots and volume.</summary>
+    /// <summary>The soundtrack and its tracks, one-shots and volume.</summary>
     public class SoundTests : SceneTest
     {
         private enum Id { Track }

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>J19: the timer, its display and its logger.</summary>
+    /// <summary>The timer, its display and its logger.</summary>
     public class TimerTests : EngineTest
     {
         private static Timer NewTimer(float duration)
