@@ -67,7 +67,7 @@ public static class Scenes
         Started = Scrolled = Respawned = false;
         Clips.Clear();
         Physics.Clear();
-        foreach (var path in Music.Where(p => !p.EndsWith("ing")))
+        foreach (var path in Music.Where(p => !p.EndsWith("ing") && !p.EndsWith("Clocks")))
             Bank.AddEvent(path, 60000, false, path.EndsWith("AreaLoop") ? new[] { "CurrentAreaLoop" } : new string[0]);
         // The clocks run as long as the game and end by themselves; the soundtrack waits for that after a loss.
         Bank.AddEvent(Music[8], 360000, true);
